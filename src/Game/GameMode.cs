@@ -1,0 +1,9 @@
+namespace CastleWar
+{
+    public enum GameMode
+    {
+        StartScreen,
+        Start1Player,
+        Start2Player
+    }
+}

@@ -1,0 +1,7 @@
+namespace CastleWar
+{
+    public interface IGameScoreEvaluator<T>
+    {
+        double GetHeuristicValue(T state, int color);
+    }
+}

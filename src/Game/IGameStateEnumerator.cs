@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace CastleWar
+{
+    public interface IGameStateEnumerator<T>
+    {
+        bool IsGameOver(T state);
+
+        IEnumerable<T> GetChildStates(T state, int color);
+    }
+}

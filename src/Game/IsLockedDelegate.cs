@@ -1,0 +1,4 @@
+namespace CastleWar
+{
+    public delegate bool IsLockedDelegate();
+}

@@ -1,0 +1,4 @@
+namespace CastleWar
+{
+    delegate bool IsOwnedDelegate(int x, int y);
+}

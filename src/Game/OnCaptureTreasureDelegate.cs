@@ -1,0 +1,4 @@
+namespace CastleWar
+{
+    public delegate void OnCaptureTreasureDelegate(Owner owner);
+}

@@ -1,0 +1,4 @@
+namespace CastleWar
+{
+    public delegate void OnChangeInstructionDelegate(string image, int x, int y);
+}

@@ -1,0 +1,4 @@
+namespace CastleWar
+{
+    public delegate void OnPieceChangeDelegate(int x, int y, GamePiece oldPiece, GamePiece newPiece);
+}

@@ -1,0 +1,4 @@
+namespace CastleWar
+{
+    public delegate void OnWallBreakDelegate(Wall wall, bool giveBack);
+}

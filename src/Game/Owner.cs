@@ -1,0 +1,9 @@
+namespace CastleWar
+{
+    public enum Owner
+    {
+        None,
+        PlayerOne,
+        PlayerTwo
+    }
+}

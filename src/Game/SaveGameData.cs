@@ -1,0 +1,9 @@
+using System.Xml.Serialization;
+
+namespace CastleWar
+{
+    public struct SaveGameData
+    {
+        public int levelsCleared;
+    }
+}

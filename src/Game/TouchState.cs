@@ -1,0 +1,10 @@
+namespace CastleWar
+{
+    public enum TouchState
+    {
+        Invalid = 0,
+        Released,
+        Pressed,
+        Moved
+    }
+}

@@ -1,0 +1,6 @@
+namespace CastleWar
+{
+  public class King : GamePiece
+  {
+  }
+}
