@@ -7,6 +7,9 @@ using Microsoft.Xna.Framework.Input.Touch;
 #elif WINDOWS || XBOX
 using System.Windows.Input;
 
+#else
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
 #endif
 
 using Microsoft.Xna.Framework;
@@ -81,7 +84,35 @@ namespace CastleWar
 
             foreach (TouchLocation location in touches)
             {
-                this.Add((int)location.Position.X, (int)location.Position.Y, location.State);
+                this.Add((int)location.Position.X, (int)location.Position.Y, ToTouchState(location.State));
+            }
+
+            // the desktop's pointer: the left button acts as one finger
+            MouseState mouse = Mouse.GetState();
+            if (mouse.LeftButton == ButtonState.Pressed)
+            {
+                this.Add(mouse.X, mouse.Y, this.isPressed ? TouchState.Moved : TouchState.Pressed);
+                this.isPressed = true;
+            }
+            else if (this.isPressed)
+            {
+                this.Add(mouse.X, mouse.Y, TouchState.Released);
+                this.isPressed = false;
+            }
+        }
+
+        private static TouchState ToTouchState(TouchLocationState state)
+        {
+            switch (state)
+            {
+                case TouchLocationState.Pressed:
+                    return TouchState.Pressed;
+                case TouchLocationState.Moved:
+                    return TouchState.Moved;
+                case TouchLocationState.Released:
+                    return TouchState.Released;
+                default:
+                    return TouchState.Invalid;
             }
         }
 

@@ -135,7 +135,7 @@ namespace CastleWar
             get { return (int)(BoardStart + controller.BoardHeight * PixelsPerSquare); }
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             controller.Dispose();
             base.OnExiting(sender, args);
@@ -318,7 +318,7 @@ namespace CastleWar
             }
 
             Color textColor = new Color(255, 255, 255, 32);
-            Color checkboxColor = new Color(MenuColor.R, MenuColor.G, MenuColor.B, 127);
+            Color checkboxColor = new Color(MenuColor.R, MenuColor.G, MenuColor.B, (byte)127);
 
             onePlayerQuest = new CheckboxControl("One Player Quest", menuFont, textColor, checkboxColor, MenuColor, new Vector2(240, start),
                 menubackground, null, new Vector2(2, 2), delegate { return false; });
@@ -330,7 +330,7 @@ namespace CastleWar
                 menubackground, null, new Vector2(2, 2), delegate { return false; });
 
             continueButton = new CheckboxControl("CONTINUE", menuFont, new Color(255, 255, 255, 127),
-                new Color(MenuColor.R, MenuColor.G, MenuColor.B, 192), MenuColor, new Vector2(240, start),
+                new Color(MenuColor.R, MenuColor.G, MenuColor.B, (byte)192), MenuColor, new Vector2(240, start),
                 menubackground, null, new Vector2(2, 2), delegate { return false; });
 
 
@@ -943,7 +943,7 @@ namespace CastleWar
 
         private void DrawWinner()
         {
-            if (controller.IsWinnerMode && controller.Mode != GameMode.TitleScreen)
+            if (controller.IsWinnerMode && controller.Mode != GameMode.StartScreen)
             {
                 spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
 
@@ -1035,7 +1035,7 @@ namespace CastleWar
                     Rectangle position = GetPosition(x, y);
                     Owner queued = controller.GetQueueOwner(x, y);
 
-                    if (queued != Owner.Nobody)
+                    if (queued != Owner.None)
                     {
                         Color color = Color.LightBlue;
                         color.A = (byte)((Math.Sin(time * 10) + 1) * 0.5 * 255);

@@ -6,7 +6,7 @@ namespace CastleWar.Minimax
     /// Interface to evaluate a game score based off of the game's state.
     /// </summary>
     /// <typeparam name="STATE_T"></typeparam>
-    interface IGameScoreEvaluator<STATE_T>
+    interface IGameScoreEvaluator<STATE_T> : global::CastleWar.IGameScoreEvaluator<STATE_T>
     {
         /// <summary>
         /// Determines the score of the game using the heuristics from the state. 
