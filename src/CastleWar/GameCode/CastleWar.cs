@@ -684,7 +684,7 @@ namespace CastleWar
 
         private void DrawDestroyedPieces()
         {
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             foreach (GamePiece piece in controller.RemovedItems)
             {
@@ -716,7 +716,7 @@ namespace CastleWar
 
         private void DrawBackgroundScreen(double gameTime)
         {
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(stars, new Rectangle(0, 0, stars.Width, stars.Height), Color.White);
             DrawStarsOverlay(gameTime);
             spriteBatch.Draw(background, new Rectangle(0, GraphicsDevice.Viewport.Height - background.Height, background.Width, background.Height), Color.White);
@@ -756,7 +756,7 @@ namespace CastleWar
             int imageWidth = castleWar.Width;
             int imageHeight = castleWar.Height;
 
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(castleWar, new Rectangle(width / 2 - imageWidth / 2, 150, imageWidth, imageHeight), Color.White);
             spriteBatch.End();
         }
@@ -765,7 +765,7 @@ namespace CastleWar
         {
             if (instruction != null)
             {
-                spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 if (controller.ShowContinueButton)
                 {
                     instruction.HeightOffset = 100;
@@ -788,7 +788,7 @@ namespace CastleWar
 
         private void DrawCurrentLevel()
         {
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             if (controller.DisplayLevel)
             {
@@ -815,7 +815,7 @@ namespace CastleWar
         {
             if (controller.RenderPlayerStart)
             {
-                spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 onePlayerQuest.Draw(spriteBatch);
                 onePlayerChallenge.Draw(spriteBatch);
@@ -828,7 +828,7 @@ namespace CastleWar
 
         private void DrawPlayer1Area()
         {
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             int pixelsPerSquare = (int)PixelsPerSquare;
             int oldX = GraphicsDevice.Viewport.Width - pixelsPerSquare;
@@ -862,7 +862,7 @@ namespace CastleWar
         {
 		
 		
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             int pixelsPerSquare = (int)PixelsPerSquare;
 
@@ -945,7 +945,7 @@ namespace CastleWar
         {
             if (controller.IsWinnerMode && controller.Mode != GameMode.StartScreen)
             {
-                spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 Color fontColor;
                 string winnerString;
@@ -987,7 +987,7 @@ namespace CastleWar
 
         private void DrawBoard(double time)
         {
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             for (int x = 0; x < controller.Width; x++)
             {
