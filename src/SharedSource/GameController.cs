@@ -1155,6 +1155,7 @@ namespace CastleWar
                 {
                     gameStateManager.ChangeState("TwoPlayer");
                 }
+                gameStateManager.ResetNextTransition(currentTime);
                 IsTitleMode = false;
                 this.BoardWidth = width;
                 IsChallengeMode = false;
