@@ -720,6 +720,7 @@ namespace CastleWar
             OnInstructionChange(null, 0, 0);
 
             Level = random.Next(100);
+            IsChallengeMode = false;
             IsTitleMode = true;
             drawTitleEnd = currentTime + 10.0;
             Restart();
