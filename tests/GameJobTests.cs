@@ -78,6 +78,17 @@ namespace CastleWar.Tests
                 game.Run(20);
                 Assert.Equal("KnightsReady", game.States.Current.Name);
                 Assert.NotEmpty(game.Controller.GetPieces<Knight>());
+
+                game.Controller.ContinueButton = true;
+                game.Run(1);
+                Win(game, Owner.PlayerOne);
+                game.Run(7);
+                Assert.Equal("Level1AfterComplete", game.States.Current.Name);
+                game.Controller.ContinueButton = true;
+                game.Run(1);
+                Assert.Equal("Level2", game.States.Current.Name);
+                Assert.Equal(1, game.Controller.Level);
+                Assert.Equal(2, game.Controller.GetPieces<King>().Count());
             }
         }
 
