@@ -88,6 +88,17 @@ namespace CastleWar.Tests
         }
 
         [Fact]
+        public void TheComputersSearchBoardUncoversTheWallAMoveCoveredAndCopiesWithItsWalls()
+        {
+            this.Wall(Owner.PlayerTwo, 3, 2);
+            Minimax.BoardState state = new Minimax.BoardState(this.board);
+            state.Push(new Minimax.Move { X = 3, Y = 2, Owner = Owner.PlayerOne });
+            Assert.Equal(Owner.PlayerOne, new Minimax.BoardState(state)[3, 2]);
+            state.Pop();
+            Assert.Equal(Owner.PlayerTwo, state[3, 2]);
+        }
+
+        [Fact]
         public void AWallFliesToItsSquareAndLandsOnTheEnemyWallThere()
         {
             this.Wall(Owner.PlayerTwo, 3, 2);

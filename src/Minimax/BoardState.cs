@@ -49,7 +49,7 @@ namespace CastleWar.Minimax {
 
             foreach (var move in boardState.moves)
             {
-                moves.Add(move);
+                Push(move);
             }
             PostInitialize();
         }
@@ -143,8 +143,10 @@ namespace CastleWar.Minimax {
 
             var move = moves[moves.Count-1];
             moves.RemoveAt(moves.Count - 1);
-            state[move.X, move.Y] = null;
-            depthAdded[move.X, move.Y] = 0;
+            // the move it covered, if any, is the last one left on its square
+            int covered = moves.FindLastIndex(m => m.X == move.X && m.Y == move.Y);
+            state[move.X, move.Y] = covered < 0 ? null : moves[covered];
+            depthAdded[move.X, move.Y] = covered < 0 ? 0 : Math.Max(0, depth - (moves.Count - 1 - covered));
 
             enclosureInvalid = true;
             ResetOwnership();

@@ -1469,7 +1469,7 @@ namespace CastleWar
                     const int startLevel = 8;
                     const int endLevel = 50;
                     int useLevel = Math.Max(startLevel, Level);
-                    double ratio = (useLevel - startLevel) / (endLevel - startLevel);
+                    double ratio = (double)(useLevel - startLevel) / (endLevel - startLevel);
                     depth = (int)Lerp(2, 4, ratio);
                 }
                 ai.ComputeMove(depth);

@@ -61,7 +61,7 @@ namespace CastleWar
     public IList<Position> GetMove()
     {
       IList<Position> ret = null;
-      moves = Interlocked.Exchange(ref ret, moves);
+      ret = Interlocked.Exchange(ref moves, ret);
       return ret;
     }
 

@@ -31,8 +31,8 @@ namespace CastleWar.Minimax
                     if (state.IsOwned(x, y, Owner.PlayerOne))
                     {
                         int depthAdded = state.GetDepthAdded(x, y);
-                        this.maxDepth = Math.Max(this.maxDepth, depthAdded + 1);
-                        score += (this.maxDepth - depthAdded);
+                        int maxDepth = Math.Max(this.maxDepth, depthAdded + 1);
+                        score += (maxDepth - depthAdded);
 
                         if (state.IsTreasure(x, y))
                         {
@@ -42,8 +42,8 @@ namespace CastleWar.Minimax
                     else if (state.IsOwned(x, y, Owner.PlayerTwo))
                     {
                         int depthAdded = state.GetDepthAdded(x, y);
-                        this.maxDepth = Math.Max(this.maxDepth, depthAdded + 1);
-                        score -= (this.maxDepth - depthAdded);
+                        int maxDepth = Math.Max(this.maxDepth, depthAdded + 1);
+                        score -= (maxDepth - depthAdded);
 
                         if (state.IsTreasure(x, y))
                         {
