@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using CastleWar.Minimax;
@@ -48,6 +50,8 @@ namespace CastleWar.Tests
         {
             using (TestGame game = new TestGame(0))
             {
+                int rewards = 0;
+                game.Controller.OnReward += delegate { rewards++; };
                 game.Controller.StartPlayerOneLevel(0);
                 Assert.Equal("Level1", game.States.Current.Name);
                 Assert.StartsWith("Welcome", game.Instruction);
@@ -78,6 +82,7 @@ namespace CastleWar.Tests
                 game.Run(20);
                 Assert.Equal("KnightsReady", game.States.Current.Name);
                 Assert.NotEmpty(game.Controller.GetPieces<Knight>());
+                Assert.Equal(1, rewards);
 
                 game.Controller.ContinueButton = true;
                 game.Run(1);
@@ -90,6 +95,22 @@ namespace CastleWar.Tests
                 Assert.Equal(1, game.Controller.Level);
                 Assert.Equal(2, game.Controller.GetPieces<King>().Count());
             }
+        }
+
+        [Fact]
+        public void AGameStateWrittenWithoutADurationIsBuiltWithZero()
+        {
+            string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "GameState.xml"), "<GameStates><State Name=\"Start\" Mode=\"StartScreen\" /></GameStates>");
+            ProcessStartInfo mgcb = new ProcessStartInfo("dotnet") { WorkingDirectory = root };
+            foreach (string argument in new[] { "mgcb", "/workingDir:" + dir, "/reference:" + root + "/src/Content/Pipeline/bin/CastleWar.Pipeline.dll",
+                "/platform:DesktopGL", "/importer:GameStateImporter", "/processor:PassThroughProcessor", "/build:GameState.xml" })
+            {
+                mgcb.ArgumentList.Add(argument);
+            }
+            Process.Start(mgcb).WaitForExit();
+            Assert.Equal(0, TestGame.LoadStates(dir).Current.Duration);
         }
 
         [Fact]
@@ -135,6 +156,10 @@ namespace CastleWar.Tests
                 Assert.IsType<GridMoveSets>(opponent(4));
                 Assert.IsType<LineMoveSets>(opponent(10));
                 Assert.IsType<GridMoveSets>(opponent(11));
+
+                opponent(40);
+                game.Run(3.5);
+                Assert.Equal(3, TestGame.Get(TestGame.Get(game.Controller, "ai2"), "maxDepth"));
             }
         }
 
@@ -187,6 +212,9 @@ namespace CastleWar.Tests
                 Assert.Equal(Owner.PlayerOne, new TouchStateGroup(game.Touch(king1.X + 1, king1.Y + 1, TouchState.Pressed), game.Controller).Owner);
                 Assert.Equal(Owner.PlayerTwo, new TouchStateGroup(game.Touch(king2.X, king2.Y - 1, TouchState.Pressed), game.Controller).Owner);
                 Assert.Equal(Owner.None, new TouchStateGroup(game.Touch(king1.X, king1.Y + 2, TouchState.Pressed), game.Controller).Owner);
+                TouchPosition top = new TouchPosition(5, 0, TouchState.Pressed, 0, 0, 9, 11, 10);
+                Assert.True(top.OnScreen && top.Y == 10);
+                Assert.False(new TouchPosition(5, 110, TouchState.Pressed, 0, 0, 9, 11, 10).OnScreen);
 
                 game.Drag(king2.X, king2.Y - 1);
                 game.Drag(king1.X, king1.Y + 1);

@@ -50,6 +50,17 @@ namespace CastleWar.Tests
             this.Step(0.2, delegate { Xdotool("mouseup 1"); });
             this.Step(3, delegate { this.Note("wall"); });
             this.Escape("game back");
+            this.Step(0.5, delegate { this.Controller.GetType().GetProperty("LevelsCleared").SetValue(this.Controller, 96); });
+            this.Click(240, 400, null);
+            this.Step(0.5, delegate
+            {
+                Vector2 pageRight = ((CheckboxControl)TestGame.Get(TestGame.Get(this.game, "questScreen"), "pageRight")).Center;
+                this.Mouse((int)pageRight.X, (int)pageRight.Y);
+                Xdotool("mousedown 1");
+            });
+            this.Step(0.2, delegate { Xdotool("mouseup 1"); });
+            this.Step(0.5, delegate { this.Seen["next page"] = TestGame.Get(TestGame.Get(this.game, "questScreen"), "page"); });
+            this.Escape(null);
             this.Escape(null);
             System.Console.SetOut(this.Console);
             game.Components.Add(this);
@@ -197,6 +208,7 @@ namespace CastleWar.Tests
             Assert.Contains("Quest = True", Seen("quest"));
             Assert.Contains("IsPlaying = False", Seen("locked level"));
             Assert.Contains("IsPlaying = True, IsChallengeMode = False, Level = 2", Seen("level 3"));
+            Assert.Equal(1, this.played.Seen["next page"]);
         }
 
         [Fact]

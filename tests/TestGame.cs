@@ -36,9 +36,9 @@ namespace CastleWar.Tests
             get { return (GameBoard)Get(this.Controller, "gameBoard"); }
         }
 
-        public static GameStateManager LoadStates()
+        public static GameStateManager LoadStates(string root = "Content")
         {
-            return new ContentManager(new TestGame(), "Content").Load<GameStateManager>("GameState");
+            return new ContentManager(new TestGame(), root).Load<GameStateManager>("GameState");
         }
 
         public static object Get(object target, string field)

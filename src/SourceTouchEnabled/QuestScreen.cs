@@ -159,7 +159,7 @@ namespace CastleWar
       {
         int xAdjust = Rows * Cols;
         int subLevels = (page + 1) * xAdjust;
-        return subLevels < controller.LevelsCleared;
+        return subLevels <= controller.LevelsCleared;
       }
     }
 

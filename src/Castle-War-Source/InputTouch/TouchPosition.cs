@@ -61,7 +61,7 @@ namespace CastleWar
             int x3 = x2 - xStart;
             int y3 = y2 - yStart;
             double xRatio = (double)x3 / (width * pixelsPerSquare);
-            double yRatio = 1.0 - (double)y3 / (height * pixelsPerSquare);
+            double yRatio = (double)(height * pixelsPerSquare - 1 - y3) / (height * pixelsPerSquare);
 
             if (xRatio >= 0.0 && xRatio < 1.0 && yRatio >= 0.0 && yRatio < 1.0)
             {

@@ -741,7 +741,7 @@ namespace CastleWar
             {
                 for (int y = 0; y < stars.Height; y += 25)
                 {
-                    float halfWavelength = (float)Math.Sin(x / 48.0 + y / 80);
+                    float halfWavelength = (float)Math.Sin(x / 48.0 + y / 80.0);
                     float alpha = (float)((Math.Sin(gameTime * 5 + halfWavelength * 5 * factor) / 3) + .34);
 
                     spriteBatch.Draw(boardSquare, new Rectangle(x, y, 25, 25), new Color(0, 0, 0, alpha));

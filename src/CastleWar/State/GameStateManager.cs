@@ -58,7 +58,7 @@ namespace CastleWar
             {
                 current = current.Next;
             }
-            this.Current = current;
+            nextTransition = gameTime + current.Duration;
             if (this.OnChangeState != null) this.OnChangeState(this, null);
         }
         

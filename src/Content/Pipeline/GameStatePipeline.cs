@@ -43,7 +43,7 @@ namespace CastleWar.Pipeline
                     output.Write((bool?)state.Attribute(flag) ?? false);
                 }
                 output.Write((string)state.Attribute("Text") ?? string.Empty);
-                output.Write((double)state.Attribute("Duration"));
+                output.Write((double?)state.Attribute("Duration") ?? 0);
                 output.Write(Array.IndexOf(Modes, (string)state.Attribute("Mode")));
                 output.Write((int?)state.Attribute("TextX") ?? 0);
                 output.Write((int?)state.Attribute("TextY") ?? 0);
