@@ -258,7 +258,7 @@ namespace CastleWar
 
         private void wallGenerator1_OnPieceAvailable(object sender, EventArgs e)
         {
-            Wall wall = ((MyEventArgs<Wall>)e).Item;
+            Wall wall = ((ItemEventArgs<Wall>)e).Item;
             wall.PreviousX = 0;
             wall.PreviousY = -1;
             wall1MoveStartTime = currentTime;
@@ -266,7 +266,7 @@ namespace CastleWar
 
         private void wallGenerator2_OnPieceAvailable(object sender, EventArgs e)
         {
-            Wall wall = ((MyEventArgs<Wall>)e).Item;
+            Wall wall = ((ItemEventArgs<Wall>)e).Item;
             wall.PreviousX = Width - 1;
             wall.PreviousY = Height;
             wall2MoveStartTime = currentTime;

@@ -15,7 +15,7 @@ namespace CastleWar
     {
       this.pieceQueue.Add(piece);
       if (this.OnPieceAvailable != null)
-        this.OnPieceAvailable(this, new MyEventArgs<T>() { Item = piece });
+        this.OnPieceAvailable(this, new ItemEventArgs<T>() { Item = piece });
     }
 
     public IList<T> Items

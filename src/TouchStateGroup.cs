@@ -25,14 +25,14 @@ namespace CastleWar
                 return false;
             }
 
-            var lastLast = this[this.Count - 1];
-            var last = this[this.Count - 2];
+            var last = this[this.Count - 1];
+            var previous = this[this.Count - 2];
 
-            int deltaX = lastLast.X - last.X;
-            int deltaY = lastLast.Y - last.Y;
+            int deltaX = last.X - previous.X;
+            int deltaY = last.Y - previous.Y;
 
-            int expectedX = lastLast.X + deltaX;
-            int expectedY = lastLast.Y + deltaY;
+            int expectedX = last.X + deltaX;
+            int expectedY = last.Y + deltaY;
 
             return touchInfo.X == expectedX && touchInfo.Y == expectedY;
         }
@@ -48,22 +48,22 @@ namespace CastleWar
             }
 
             Owner owner;
-            if ((owner = DetermineOwner2(x, y, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x, y, controller)) != Owner.None) return owner;
 
-            if ((owner = DetermineOwner2(x - 1, y, controller)) != Owner.None) return owner;
-            if ((owner = DetermineOwner2(x + 1, y, controller)) != Owner.None) return owner;
-            if ((owner = DetermineOwner2(x, y - 1, controller)) != Owner.None) return owner;
-            if ((owner = DetermineOwner2(x, y + 1, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x - 1, y, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x + 1, y, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x, y - 1, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x, y + 1, controller)) != Owner.None) return owner;
 
-            if ((owner = DetermineOwner2(x - 1, y - 1, controller)) != Owner.None) return owner;
-            if ((owner = DetermineOwner2(x - 1, y + 1, controller)) != Owner.None) return owner;
-            if ((owner = DetermineOwner2(x + 1, y - 1, controller)) != Owner.None) return owner;
-            if ((owner = DetermineOwner2(x + 1, y + 1, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x - 1, y - 1, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x - 1, y + 1, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x + 1, y - 1, controller)) != Owner.None) return owner;
+            if ((owner = GetSquareOwner(x + 1, y + 1, controller)) != Owner.None) return owner;
 
             return Owner.None;
         }
 
-        private Owner DetermineOwner2(int x, int y, GameController controller)
+        private Owner GetSquareOwner(int x, int y, GameController controller)
         {
             if (x < 0 || y < 0 || x >= controller.Width || y >= controller.Height)
             {

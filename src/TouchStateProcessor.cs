@@ -6,11 +6,11 @@ using System.Collections.Generic;
 
 namespace CastleWar
 {
-    class MyEventArgs<T> : EventArgs
+    class ItemEventArgs<T> : EventArgs
     {
         public T Item { get; set; }
 
-        public MyEventArgs() : base() { }
+        public ItemEventArgs() : base() { }
     }
 
     public class TouchStateProcessor
