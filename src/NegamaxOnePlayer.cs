@@ -14,7 +14,7 @@ namespace CastleWar
         IGameScoreEvaluator<T> gameScoreEvaluator;
         IGameStateEnumerator<T> gameStateEnumerator;
         IBoardState bestState;
-        double g_max;
+        double bestValue;
         bool onlyBetter;
 
         public NegamaxOnePlayer(int depth, IGameScoreEvaluator<T> gameScoreEvaluator, IGameStateEnumerator<T> gameStateEnumerator, bool onlyBetter)
@@ -31,13 +31,13 @@ namespace CastleWar
             bestState = null;
             if (onlyBetter)
             {
-                g_max = gameScoreEvaluator.GetHeuristicValue(state, color);
+                bestValue = gameScoreEvaluator.GetHeuristicValue(state, color);
             }
             else
             {
-                g_max = double.MinValue;
+                bestValue = double.MinValue;
             }
-            double value = ScoreMove(state, depth, color);
+            ScoreMove(state, depth, color);
             if (bestState != null)
             {
                 foreach (M move in ((T)bestState).GetMoves(state))
@@ -73,9 +73,9 @@ namespace CastleWar
 
         private void Evaluate(double value, IBoardState child)
         {
-            if (value > g_max)
+            if (value > bestValue)
             {
-                g_max = value;
+                bestValue = value;
                 this.bestState = new Minimax.BoardState(child);
             }
         }

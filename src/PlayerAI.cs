@@ -8,7 +8,7 @@ namespace CastleWar
     GameBoard board;
     System.ComponentModel.BackgroundWorker worker;
     IList<Position> moves = null;
-    AutoResetEvent wallAvailable;
+    AutoResetEvent workRequested;
     Owner owner;
     IGameScoreEvaluator<BoardState> gameScoreEvaluator;
     IGameStateEnumerator<BoardState> gameStateEnumerator;
@@ -21,7 +21,7 @@ namespace CastleWar
     {
       this.owner = owner;
       this.onlyBetter = onlyBetter;
-      this.wallAvailable = new AutoResetEvent(false);
+      this.workRequested = new AutoResetEvent(false);
       this.board = board;
       this.gameScoreEvaluator = new Minimax.GameScoreEvaluator(this.board, this.owner);
       this.gameStateEnumerator = new Minimax.GameStateEnumerator(this.board, maxDepth, this.owner, moveSets);
@@ -30,15 +30,15 @@ namespace CastleWar
         WorkerSupportsCancellation = true,
         WorkerReportsProgress = false
       };
-      worker.DoWork += new System.ComponentModel.DoWorkEventHandler(thread_DoWork);
+      worker.DoWork += new System.ComponentModel.DoWorkEventHandler(worker_DoWork);
       worker.RunWorkerAsync();
    }
 
-    void thread_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+    void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
     {
       while (true)
       {
-        wallAvailable.WaitOne();
+        workRequested.WaitOne();
         if (worker.CancellationPending)
         {
           e.Cancel = true;
@@ -47,9 +47,9 @@ namespace CastleWar
         if (moves == null)
         {
           lastComputation = System.DateTime.Now;
-          NegamaxOnePlayer<BoardState, Minimax.Move> gs = new NegamaxOnePlayer<BoardState, Minimax.Move>(maxDepth,
+          NegamaxOnePlayer<BoardState, Minimax.Move> negamax = new NegamaxOnePlayer<BoardState, Minimax.Move>(maxDepth,
             gameScoreEvaluator, gameStateEnumerator, onlyBetter);
-          IEnumerable<Minimax.Move> bestMoves = gs.GetBestMoves(boardState, owner);
+          IEnumerable<Minimax.Move> bestMoves = negamax.GetBestMoves(boardState, owner);
           IList<Position> newMoves = new List<Position>();
           foreach (Minimax.Move move in bestMoves)
             newMoves.Add(new Position(move.X, move.Y));
@@ -60,22 +60,20 @@ namespace CastleWar
 
     public IList<Position> GetMove()
     {
-      IList<Position> ret = null;
-      ret = Interlocked.Exchange(ref moves, ret);
-      return ret;
+      return Interlocked.Exchange(ref moves, null);
     }
 
     public void ComputeMove(int maxDepth)
     {
       this.maxDepth = maxDepth;
       this.boardState = new BoardState(board);
-      wallAvailable.Set();
+      workRequested.Set();
     }
 
     public void Dispose()
     {
       worker.CancelAsync();
-      wallAvailable.Set();
+      workRequested.Set();
     }
   }
 }

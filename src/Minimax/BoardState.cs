@@ -27,7 +27,7 @@ namespace CastleWar.Minimax {
         //state validation
         private bool enclosureInvalid;
         private int depth;
-        private Stack<short> cost;
+        private Stack<short> moveCosts;
         private EnclosedGroupDetector detector;
 
 
@@ -85,14 +85,14 @@ namespace CastleWar.Minimax {
             moves = new List<Move>();
             state = new Move[width, height];
             depthAdded = new int[width, height];
-            cost = new Stack<short>();
+            moveCosts = new Stack<short>();
         }
         private void PostInitialize()
         {
             Array.Clear(depthAdded, 0, width * height);
             depth = 0;
             this.Cost = 0;
-            cost.Clear();
+            moveCosts.Clear();
 
         }
 
@@ -116,15 +116,15 @@ namespace CastleWar.Minimax {
         {
             depth++;
 
-            var piece = this[move.X, move.Y];
-            if (piece == Owner.None)
+            var owner = this[move.X, move.Y];
+            if (owner == Owner.None)
             {
                 Cost++;
-                cost.Push(1);
+                moveCosts.Push(1);
             }
             else
             {
-                cost.Push(0);
+                moveCosts.Push(0);
             }
             state[move.X, move.Y] = move;
             depthAdded[move.X, move.Y] = depth;
@@ -137,8 +137,8 @@ namespace CastleWar.Minimax {
         {
 
             depth--;
-            var action = cost.Pop();
-            Cost -= action;
+            var moveCost = moveCosts.Pop();
+            Cost -= moveCost;
 
 
             var move = moves[moves.Count-1];

@@ -11,13 +11,13 @@ namespace CastleWar.Minimax
         internal bool IsValidMove(BoardState state)
         {
             // make sure extending valid squares.
-            bool allValid = false;
+            bool anyValid = false;
             bool hasInvalid = false;
             foreach (var move in this)
             {
                 if (GameStateEnumerator.IsValidMove(move.X, move.Y, state, move.Owner))
                 {
-                    allValid = true;
+                    anyValid = true;
                 }
                 else if (!GameStateEnumerator.CanOwn(move.X, move.Y, state, move.Owner))
                 {
@@ -25,7 +25,7 @@ namespace CastleWar.Minimax
                 }
             }
 
-            if (allValid && !hasInvalid)
+            if (anyValid && !hasInvalid)
             {
                 // check to make sure that our set of moves connects to either another
                 // previous move or a previous move per player.
@@ -71,13 +71,13 @@ namespace CastleWar.Minimax
             while (true)
             {
                 bool validNeighborFound = false;
-                foreach (var t in this)
+                foreach (var move in this)
                 {
-                    if (GameStateEnumerator.IsValidMove(t.X, t.Y, state, t.Owner))
+                    if (GameStateEnumerator.IsValidMove(move.X, move.Y, state, move.Owner))
                     {
                         validNeighborFound = true;
                         numberMovesApplied++;
-                        state.Push(t);
+                        state.Push(move);
                     }
                 }
 
