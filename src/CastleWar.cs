@@ -117,7 +117,7 @@ namespace CastleWar
 
         private double PixelsPerSquare
         {
-            get { return 480.0 / (double)controller.BoardWidth; }
+            get { return 480.0 / controller.BoardWidth; }
         }
 
         private double BoardHeightPixels
@@ -145,7 +145,7 @@ namespace CastleWar
         {
             if (!String.IsNullOrEmpty(image))
             {
-                instruction = new AutoText(image, menuFont, new Vector2(x, y), new Color(255, 234, 26), boardSquare);
+                instruction = new AutoText(image, menuFont, new Vector2(x, y), MenuColor, boardSquare);
                 instruction.OnShowNewCharacter += new EventHandler(instruction_OnShowNewCharacter);
             }
             else
@@ -881,9 +881,7 @@ namespace CastleWar
 
             for (int i = 0; i < controller.Player2SemiReady.Count; i++)
             {
-                int fakeOldX = 0;
-
-                spriteBatch.Draw(wall2, new Rectangle((int)Lerp(fakeOldX, start, controller.Player2SemiReady[i].Interpolation), y, pixelsPerSquare, pixelsPerSquare), Color.White);
+                spriteBatch.Draw(wall2, new Rectangle((int)Lerp(0, start, controller.Player2SemiReady[i].Interpolation), y, pixelsPerSquare, pixelsPerSquare), Color.White);
             }
 
             for (int i = 0; i < controller.Player2Ready.Count; i++)
@@ -895,12 +893,12 @@ namespace CastleWar
             spriteBatch.End();
         }
 
-        private void GetBackgroundColor(int row, int col, out Color boardColor, out Color redColor, out Color greenColor)
+        private void GetBackgroundColor(int x, int y, out Color boardColor, out Color redColor, out Color greenColor)
         {
-            bool isColEven = col % 2 == 1;
-            bool isRowEven = row % 2 == 1;
+            bool isXOdd = x % 2 == 1;
+            bool isYOdd = y % 2 == 1;
 
-            if (isColEven == isRowEven)
+            if (isXOdd == isYOdd)
             {
                 boardColor = new Color(104, 150, 81);
                 redColor = new Color(164, 0, 0);
@@ -913,7 +911,7 @@ namespace CastleWar
                 greenColor = new Color(32, 197, 32);
             }
 
-            if (controller.IsRequiredPlacement(row, col))
+            if (controller.IsRequiredPlacement(x, y))
             {
                 float requiredWave = (float)(Math.Sin(controller.WinnerRatio * Math.PI * 15) / 2 + 0.5);
                 boardColor = Color.Lerp(boardColor, GetHighlight(boardColor, 0.5f), requiredWave);
@@ -925,11 +923,11 @@ namespace CastleWar
 
                 if (controller.Winner == Owner.PlayerOne)
                 {
-                    pieceToLight = controller.IsPlayer2(row, col);
+                    pieceToLight = controller.IsPlayer2(x, y);
                 }
                 else
                 {
-                    pieceToLight = controller.IsPlayer1(row, col);
+                    pieceToLight = controller.IsPlayer1(x, y);
                 }
 
                 if (pieceToLight)
@@ -1073,8 +1071,7 @@ namespace CastleWar
                     if (knight.PreviousX != Int32.MinValue)
                     {
                         Rectangle oldPosition = GetPosition(knight.PreviousX, knight.PreviousY, knight1);
-                        double interpolation = knight.Interpolation;
-                        newPosition = Lerp(oldPosition, newPosition, interpolation);
+                        newPosition = Lerp(oldPosition, newPosition, knight.Interpolation);
                     }
 
                     newPosition.X += numAtPosition * 2;
@@ -1087,8 +1084,7 @@ namespace CastleWar
                     if (knight.PreviousX != Int32.MinValue)
                     {
                         Rectangle oldPosition = GetPosition(knight.PreviousX, knight.PreviousY, knight2);
-                        double interpolation = knight.Interpolation;
-                        newPosition = Lerp(oldPosition, newPosition, interpolation);
+                        newPosition = Lerp(oldPosition, newPosition, knight.Interpolation);
                     }
 
                     newPosition.X -= numAtPosition * 2;
@@ -1154,7 +1150,7 @@ namespace CastleWar
             else if (reference is King)
             {
                 return GetPosition(x, y, king1);
-            };
+            }
 
             throw new ArgumentException("unknown piece");
         }
