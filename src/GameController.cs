@@ -1184,7 +1184,7 @@ namespace CastleWar
             challengeSetup = 0;
             this.singleChallenge = singleChallenge;
             Restart();
-            for (int i = Width * Height, j = 0; j < i; ++j)
+            for (int i = 0; i < Width * Height; i++)
             {
                 this.player2Walls.Enqueue(new Wall
                 {
@@ -1216,8 +1216,8 @@ namespace CastleWar
             updateCounter++;
             this.currentTime = gameTime;
 
-            bool mult2 = updateCounter % 2 == 0;
-            this.multipleClock.Update(gameTime, mult2);
+            bool fullUpdate = updateCounter % 2 == 0;
+            this.multipleClock.Update(gameTime, fullUpdate);
 
             this.UpdateDestroyedItems();
 
@@ -1243,7 +1243,7 @@ namespace CastleWar
             this.UpdateWallInterpolation(this.wallGenerator1, this.player1Walls);
             this.UpdateWallInterpolation(this.wallGenerator2, this.player2Walls);
 
-            if (mult2 && !settingUpChallenge)
+            if (fullUpdate && !settingUpChallenge)
             {
                 var maxWalls = Math.Max(5, Math.Min(50, Level + 1));
 
@@ -1255,7 +1255,7 @@ namespace CastleWar
 
             if (!gameOver)
             {
-                gameBoard.Update(gameTime, true, !IsChallengeMode || challengeSetup >= 2, mult2);
+                gameBoard.Update(gameTime, true, !IsChallengeMode || challengeSetup >= 2, fullUpdate);
             }
         }
 
@@ -1265,12 +1265,12 @@ namespace CastleWar
             if (settingUpChallenge && this.selectionQueue2.Count == 0 && this.wallsPending2.Count == 0)
             {
                 double percent = Lerp(0.1, 0.3, Level * 0.01);
-                bool enclosed10 = (this.gameBoard.GetPercentEnclosure(Owner.PlayerTwo) >= percent);
+                bool enclosedEnough = (this.gameBoard.GetPercentEnclosure(Owner.PlayerTwo) >= percent);
                 bool noMoreWalls = (player2Walls.Count == 0 && wallGenerator2.Count == 0);
                 bool done = challengeSetup > 0 ||
                     ai2Done ||
                     noMoreWalls ||
-                    enclosed10;
+                    enclosedEnough;
                 if (done)
                 {
                     challengeSetup = 1;
@@ -1500,22 +1500,22 @@ namespace CastleWar
             }
         }
 
-        private void UpdateWallInterpolation(PieceQueue<Wall> queue1, PieceQueue<Wall> queue2)
+        private void UpdateWallInterpolation(PieceQueue<Wall> semiReadyWalls, PieceQueue<Wall> readyWalls)
         {
-            if (queue1.Items.Count == 0)
+            if (semiReadyWalls.Items.Count == 0)
             {
                 return;
             }
             double interpolation = this.multipleClock.GetInterpolation(WallGenerationMultiple);
             if (interpolation == 0.0)
             {
-                Wall wall = queue1.Dequeue();
+                Wall wall = semiReadyWalls.Dequeue();
                 wall.Interpolation = 1.0;
-                queue2.Enqueue(wall);
+                readyWalls.Enqueue(wall);
             }
             else
             {
-                foreach (Wall wall in queue1.Items)
+                foreach (Wall wall in semiReadyWalls.Items)
                 {
                     wall.Interpolation = interpolation;
                 }
