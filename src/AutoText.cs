@@ -74,13 +74,12 @@ namespace CastleWar
                         mid--; // error on the side of caution: try to shorten width more
                     }
                 }
-                string remainingText = text.Substring(mid);
                 this.pieces.Add(new MeasuredText()
                 {
                     Text = shortenedText,
                     Size = textSize
                 });
-                text = remainingText;
+                text = text.Substring(mid);
             }
 
             // calculate height of text

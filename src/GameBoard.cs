@@ -8,7 +8,6 @@ namespace CastleWar
     /// The board and the rules of Castle War: walls fly to their squares and land, ground that a player's
     /// walls cut off from the enemy king becomes that player's knight generators, knights march on the
     /// enemy king, and the game is over when a knight reaches it.
-    /// Choices where the callers leave one open (the smallest reading):
     /// OnWallBreak tells of walls broken by knights (not given back) and by bombs (given back to their owners);
     /// a wall that an enemy wall lands on is only destroyed;
     /// knights pass over their own walls (their generators lie behind them); a knight that eats a steak

@@ -138,35 +138,35 @@ namespace CastleWar
             }
         }
 
-        private void GetOffset(Knight knight, int x1, int y1, out int x2, out int y2)
+        private void GetOffset(Knight knight, int x, int y, out int xOffset, out int yOffset)
         {
-            int xDistance = knight.TargetX - x1;
-            int yDistance = knight.TargetY - y1;
+            int xDistance = knight.TargetX - x;
+            int yDistance = knight.TargetY - y;
 
             if (Math.Abs(xDistance) > Math.Abs(yDistance))
             {
                 if (xDistance > 0)
                 {
-                    x2 = 1;
+                    xOffset = 1;
                 }
                 else
                 {
-                    x2 = -1;
+                    xOffset = -1;
                 }
-                y2 = 0;
+                yOffset = 0;
             }
             else
             {
                 if (yDistance > 0)
                 {
-                    y2 = 1;
+                    yOffset = 1;
                 }
                 else
                 {
-                    y2 = -1;
+                    yOffset = -1;
                 }
 
-                x2 = 0;
+                xOffset = 0;
             }
         }
 

@@ -51,8 +51,8 @@ namespace CastleWar
       if (multiple == 1)
         return subInterp;
       int subCounter = counter % multiple;
-      double delim = (double)subCounter / (double)multiple;
-      return (subInterp / multiple) + delim;
+      double completedFraction = (double)subCounter / multiple;
+      return (subInterp / multiple) + completedFraction;
     }
     
     public double GetPeriod(int multiple)

@@ -49,7 +49,7 @@ namespace CastleWar
     {
       if (!this.Running)
         return 0;
-      double ret = multipleClock.GetInterpolation(generateMultiple);
+      double interpolation = multipleClock.GetInterpolation(generateMultiple);
       // if we start on the next generation boundary, we should not display until
       // the next multiple. Check if bar should not be shown until next multiple
       if (startOnNextMultiple && (numGenerations <= 1))
@@ -60,12 +60,12 @@ namespace CastleWar
           // added
           double period = multipleClock.GetPeriod(generateMultiple);
           startTime = time;
-          totalTime = (1 - ret) * period + period;
+          totalTime = (1 - interpolation) * period + period;
         }
         double currentTime = time - startTime;
         return System.Math.Min(1, currentTime / totalTime);
       }
-      return ret;
+      return interpolation;
     }
   }
 }

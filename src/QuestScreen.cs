@@ -59,25 +59,25 @@ namespace CastleWar
         this.pageRight.Center = this.pageLeft.Center + new Vector2(leftMargin + checkbox.Width, 0);
 
       this.checkBoxes = new List<CheckboxControl>();
-      const int xAdjust = Rows * Cols;
+      const int levelsPerPage = Rows * Cols;
       int y = LevelSelectorY;
-      int inc = checkbox.Width - 1;
-      int inc2 = checkbox.Height - 1;
+      int xStep = checkbox.Width - 1;
+      int yStep = checkbox.Height - 1;
       Vector2 shadowOffset = new Vector2(1, 1);
-      int subLevels = page * xAdjust;
+      int firstLevel = page * levelsPerPage;
       for (int row = 0; row < Rows; row++)
       {
         int x = LevelSelectorX;
         for (int col = 0; col < Cols; col++)
         {
-          int level = (row * Cols) + col + subLevels;
+          int level = (row * Cols) + col + firstLevel;
           CheckboxControl chkbox = new CheckboxControl((level + 1).ToString(), levelFont,
             BackgroundColor, BackgroundHighlightColor, TextColor, new Vector2(x + checkbox.Width /2, y + checkbox.Width / 2),
             checkbox, locked, shadowOffset, () => { return level > controller.LevelsCleared; });
           this.checkBoxes.Add(chkbox);
-          x += inc;
+          x += xStep;
         }
-        y += inc2;
+        y += yStep;
       }
     }
 
@@ -95,19 +95,19 @@ namespace CastleWar
       }
       int row, col;
       bool success;
-      int xAdjust = Rows * Cols;
-      int subLevels = page * xAdjust;
-      this.checkBoxes[this.Level % xAdjust].IsChecked = false;
+      int levelsPerPage = Rows * Cols;
+      int firstLevel = page * levelsPerPage;
+      this.checkBoxes[this.Level % levelsPerPage].IsChecked = false;
       this.IsConfigured = false;
       TouchPosition.MapScreenCoordinates(screenPosition.X, screenPosition.Y, LevelSelectorX, LevelSelectorY, Cols, Rows, checkbox.Width, out col, out row, out success);
       if (success)
       {
         // must be bottom up
-        int level = ((Rows - 1) - row) * Cols + col + subLevels;
+        int level = ((Rows - 1) - row) * Cols + col + firstLevel;
         if (level >= 0 && level <= controller.LevelsCleared)
         {
           this.Level = level;
-          this.checkBoxes[this.Level % xAdjust].IsChecked = true;
+          this.checkBoxes[this.Level % levelsPerPage].IsChecked = true;
           this.IsConfigured = true;
         }
       }
@@ -157,9 +157,9 @@ namespace CastleWar
     {
       get
       {
-        int xAdjust = Rows * Cols;
-        int subLevels = (page + 1) * xAdjust;
-        return subLevels <= controller.LevelsCleared;
+        int levelsPerPage = Rows * Cols;
+        int nextPageFirstLevel = (page + 1) * levelsPerPage;
+        return nextPageFirstLevel <= controller.LevelsCleared;
       }
     }
 

@@ -36,9 +36,9 @@ namespace CastleWar
       int targetY = 0;
       foreach (QueuedPosition prev in this)
       {
-        double f = prev.X - position.X;
-        double g = prev.Y - position.Y;
-        double distance = f * f + g * g;
+        double xDistance = prev.X - position.X;
+        double yDistance = prev.Y - position.Y;
+        double distance = xDistance * xDistance + yDistance * yDistance;
         if (distance < minDistance)
         {
           minDistance = distance;

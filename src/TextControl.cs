@@ -91,7 +91,7 @@ namespace CastleWar
                     font,
                     message,
                     position + shadowOffset,
-                    new Color(0, 0, 0, (float)color.A / (float)byte.MaxValue),
+                    new Color(0, 0, 0, color.A / (float)byte.MaxValue),
                     0.0f,
                     Vector2.Zero,
                     1.0f,
