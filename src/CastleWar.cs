@@ -721,13 +721,13 @@ namespace CastleWar
             DrawStarsOverlay(gameTime);
             spriteBatch.Draw(background, new Rectangle(0, GraphicsDevice.Viewport.Height - background.Height, background.Width, background.Height), Color.White);
 
-            int h = 0;
+            int adHeight = 0;
             if (showAds)
             {
-                h = 80;
+                adHeight = 80;
             }
             spriteBatch.DrawString(smallMenuFont, build, buildRect, MenuColor);
-            spriteBatch.Draw(copyright, new Rectangle(GraphicsDevice.Viewport.Width / 2 - copyright.Width / 2, GraphicsDevice.Viewport.Height - copyright.Height - h - 4, copyright.Width, copyright.Height), Color.White);
+            spriteBatch.Draw(copyright, new Rectangle(GraphicsDevice.Viewport.Width / 2 - copyright.Width / 2, GraphicsDevice.Viewport.Height - copyright.Height - adHeight - 4, copyright.Width, copyright.Height), Color.White);
 
 
             spriteBatch.End();
@@ -741,8 +741,8 @@ namespace CastleWar
             {
                 for (int y = 0; y < stars.Height; y += 25)
                 {
-                    float halfWavelength = (float)Math.Sin(x / 48.0 + y / 80.0);
-                    float alpha = (float)((Math.Sin(gameTime * 5 + halfWavelength * 5 * factor) / 3) + .34);
+                    float phase = (float)Math.Sin(x / 48.0 + y / 80.0);
+                    float alpha = (float)((Math.Sin(gameTime * 5 + phase * 5 * factor) / 3) + .34);
 
                     spriteBatch.Draw(boardSquare, new Rectangle(x, y, 25, 25), new Color(0, 0, 0, alpha));
                 }

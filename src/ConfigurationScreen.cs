@@ -46,24 +46,24 @@ namespace CastleWar
             int row1Y = 250;
             int row2Y = 600;
             int speedColWidth = 90;
-            Vector2 Scale = new Vector2(2, 2);
+            Vector2 shadowOffset = new Vector2(2, 2);
             board7x9Checkbox = new CheckboxControl("7x9", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(col1X, row1Y), board7x9, locked, Scale, () => false);
+                new Vector2(col1X, row1Y), board7x9, locked, shadowOffset, () => false);
             board8x10Checkbox = new CheckboxControl("8x10", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(col2X, row1Y), board8x10, locked, Scale, () => controller.LevelsCleared < 32);
+                new Vector2(col2X, row1Y), board8x10, locked, shadowOffset, () => controller.LevelsCleared < 32);
             board9x11Checkbox = new CheckboxControl("9x11", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(col1X + 2 * 170, row1Y), board9x11, locked, Scale, () => controller.LevelsCleared < 64);
+                new Vector2(col1X + 2 * 170, row1Y), board9x11, locked, shadowOffset, () => controller.LevelsCleared < 64);
 
             speed1Checkbox = new CheckboxControl("1", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(speedCol1X, row2Y), checkbox, locked, Scale, () => false);
+                new Vector2(speedCol1X, row2Y), checkbox, locked, shadowOffset, () => false);
             speed2Checkbox = new CheckboxControl("2", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(speedCol1X + speedColWidth, row2Y), checkbox, locked, Scale, () => controller.LevelsCleared < 20);
+                new Vector2(speedCol1X + speedColWidth, row2Y), checkbox, locked, shadowOffset, () => controller.LevelsCleared < 20);
             speed3Checkbox = new CheckboxControl("3", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(speedCol1X + 2 * speedColWidth, row2Y), checkbox, locked, Scale, () => controller.LevelsCleared < 40);
+                new Vector2(speedCol1X + 2 * speedColWidth, row2Y), checkbox, locked, shadowOffset, () => controller.LevelsCleared < 40);
             speed4Checkbox = new CheckboxControl("4", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(speedCol1X + 3 * speedColWidth, row2Y), checkbox, locked, Scale, () => controller.LevelsCleared < 60);
+                new Vector2(speedCol1X + 3 * speedColWidth, row2Y), checkbox, locked, shadowOffset, () => controller.LevelsCleared < 60);
             speed5Checkbox = new CheckboxControl("5", menuFont, BackgroundColor, BackgroundHighlightColor, TextColor,
-                new Vector2(speedCol1X + 4 * speedColWidth, row2Y), checkbox, locked, Scale, () => controller.LevelsCleared < 80);
+                new Vector2(speedCol1X + 4 * speedColWidth, row2Y), checkbox, locked, shadowOffset, () => controller.LevelsCleared < 80);
         }
 
         public void Select(Vector2 screenPosition)

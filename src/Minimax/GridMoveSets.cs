@@ -16,13 +16,13 @@ namespace CastleWar.Minimax
                 for (int yVal = startY - separator; yVal < board.Height - 1; yVal += separator)
                 {
                     MoveSet set = new MoveSet();
-                    int val = separator;
-                    if (yVal + val < board.Height - 1)
+                    int length = separator;
+                    if (yVal + length < board.Height - 1)
                     {
-                        val--;
+                        length--;
                     }
 
-                    for (int yOff = 1; yOff <= val; yOff++)
+                    for (int yOff = 1; yOff <= length; yOff++)
                     {
                         int yPos = yVal + yOff;
                         if (yPos >= 0 && yPos < board.Height)
